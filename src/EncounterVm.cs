@@ -1,0 +1,9 @@
+namespace GALTATO.Fhir.Models
+{
+    /// <summary>
+    /// Holds no members, so it serialises as an empty object.
+    /// </summary>
+    public class EncounterVm
+    {
+    }
+}
