@@ -1,0 +1,11 @@
+namespace GALTATO.Fhir.Models.Enums
+{
+    public enum ModelKey
+    {
+        Patients,
+        Encounters,
+        ServiceRequests,
+        ClaimBundle,
+        PreAuthBundle
+    }
+}
