@@ -149,6 +149,10 @@ namespace GALTATO.Fhir.Tests
             Assert.Equal(new[] { "n1", "n2" }, request.Note.Select(n => n.Text));
             Assert.Equal("3", request.Meta.VersionId);
             Assert.Equal(new DateTimeOffset(2026, 1, 2, 10, 0, 0, TimeSpan.Zero), request.Meta.LastUpdated);
+
+            var hyphenated = FhirResourceConverter.ConvertToServiceRequest(JsonConvert.DeserializeObject<ServiceRequestContract>(
+                """{"resource": {"status": "on-hold", "intent": "original-order", "priority": "routine"}}"""));
+            Assert.Equal((RequestStatus.OnHold, RequestIntent.OriginalOrder), (hyphenated.Status, hyphenated.Intent));
         }
     }
 }

@@ -327,7 +327,7 @@ namespace GALTATO.Fhir.Functions
                                 Total = new Money { Value = claimItem.TotalAmount, Currency = Money.Currencies.KES },
                                 Provider = new ResourceReference
                                 {
-                                    Reference = $@"https://fr.kenya-hie.health/api/v4/Organization/" + claimItem.Facility.KmflCode,
+                                    Reference = $@"https://uat-mis.example/fhir/Organization/" + claimItem.Facility.KmflCode,
                                     Type = "Organization",
                                     Identifier = new Identifier()
                                     {
@@ -1002,8 +1002,8 @@ namespace GALTATO.Fhir.Functions
                     System = identifier.System,
                     Value = identifier.Value
                 }).ToList(),
-                Status = (RequestStatus)Enum.Parse(typeof(RequestStatus), convertToTitleCase.ToTitleCase(fhirServiceRequest.Resource.Status), true),
-                Intent = (RequestIntent)Enum.Parse(typeof(RequestIntent), convertToTitleCase.ToTitleCase(fhirServiceRequest.Resource.Intent), true),
+                Status = (RequestStatus)Enum.Parse(typeof(RequestStatus), convertToTitleCase.ToTitleCase(fhirServiceRequest.Resource.Status).Replace("-", ""), true),
+                Intent = (RequestIntent)Enum.Parse(typeof(RequestIntent), convertToTitleCase.ToTitleCase(fhirServiceRequest.Resource.Intent).Replace("-", ""), true),
 
                 Category = fhirServiceRequest.Resource.Category?.Select(category => new CodeableConcept
                 {
