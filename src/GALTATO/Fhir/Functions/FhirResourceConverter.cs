@@ -16,8 +16,6 @@ namespace GALTATO.Fhir.Functions
         /// </summary>
         public static Resource? ConvertData(Models.Model model)
         {
-            Resource? fhirResourceData = null;
-
             switch (model.ModelKey)
             {
                 case ModelKey.Patients:
@@ -35,7 +33,7 @@ namespace GALTATO.Fhir.Functions
                     return ConvertPreAuthBundleData(model);
             }
 
-            return fhirResourceData;
+            return null;
         }
 
         /// <summary>
