@@ -882,16 +882,16 @@ namespace GALTATO.Fhir.Functions
         {
             try
             {
-                var encounter = model.Data.ToObject<ServiceRequestVm>();
+                var referral = model.Data.ToObject<ServiceRequestVm>();
 
                 // Create a FHIR service request object
                 var fhirServiceRequest = new ServiceRequest()
                 {
                     Identifier = new List<Identifier>
                     {
-                        new Identifier("https://afyakenyaapi.health.go.ke/partners/referals/search/guid/", encounter?.ReferalGuid.ToString()),
+                        new Identifier("https://afyakenyaapi.health.go.ke/partners/referals/search/guid/", referral?.ReferalGuid.ToString()),
                     },
-                    Status = encounter.Status,
+                    Status = referral.Status,
                     Category = new List<CodeableConcept>
                     {
                         new CodeableConcept {
@@ -901,41 +901,41 @@ namespace GALTATO.Fhir.Functions
                                 new Coding
                                 {
                                     System = "http://snomed.info/sct",
-                                    Code = encounter.CategoryCode,
-                                    Display = encounter.CategoryName
+                                    Code = referral.CategoryCode,
+                                    Display = referral.CategoryName
                                 },
                             },
-                            Text = encounter.CategoryName
+                            Text = referral.CategoryName
                         }
                     },
-                    Priority = encounter.Priority,
+                    Priority = referral.Priority,
                     Occurrence = new Period
                     {
-                        Start = encounter.Start.ToString("o"),
-                        End = encounter.End.ToString("o")
+                        Start = referral.Start.ToString("o"),
+                        End = referral.End.ToString("o")
                     },
-                    AuthoredOn = encounter.Created.ToString("o"),
+                    AuthoredOn = referral.Created.ToString("o"),
                     Subject = new ResourceReference
                     {
-                        Url = new Uri($"https://afyakenyaapi.health.go.ke/partners/registry/search/upi/{encounter.ClientNumber}"),
+                        Url = new Uri($"https://afyakenyaapi.health.go.ke/partners/registry/search/upi/{referral.ClientNumber}"),
                         Type = "Patient",
-                        Display = encounter.ClientNumber
+                        Display = referral.ClientNumber
                     },
 
                     Requester = new ResourceReference
                     {
-                        Url = new Uri($"https://nhdd-api.health.go.ke/orgs/MOH-KENYA/sources/KMHFL/concepts/{encounter.Requestor}"),
+                        Url = new Uri($"https://nhdd-api.health.go.ke/orgs/MOH-KENYA/sources/KMHFL/concepts/{referral.Requestor}"),
                         Type = "Organization",
-                        Display = encounter.Requestor
+                        Display = referral.Requestor
                     },
 
                     Performer = new List<ResourceReference>
                     {
                         new ResourceReference
                         {
-                            Url = new Uri($"https://nhdd-api.health.go.ke/orgs/MOH-KENYA/sources/KMHFL/concepts/{encounter.Performer}"),
+                            Url = new Uri($"https://nhdd-api.health.go.ke/orgs/MOH-KENYA/sources/KMHFL/concepts/{referral.Performer}"),
                             Type = "Organization",
-                            Display = encounter.Performer
+                            Display = referral.Performer
                         }
                     },
 
@@ -943,19 +943,19 @@ namespace GALTATO.Fhir.Functions
                     {
                         new Annotation
                         {
-                            Text = encounter.Notes,
+                            Text = referral.Notes,
                         }
                     },
-                    Intent = encounter.Intent,
+                    Intent = referral.Intent,
                     ReasonCode = new List<CodeableConcept>()
                 };
 
 
-                if (encounter.ReferralReasons != null)
+                if (referral.ReferralReasons != null)
                 {
                     // Each referral reason becomes its own CodeableConcept, and its name is used
                     // as both the coding display and the text.
-                    foreach (var ReferralReason in encounter.ReferralReasons)
+                    foreach (var referralReason in referral.ReferralReasons)
                     {
                         fhirServiceRequest.ReasonCode.Add(new CodeableConcept
                         {
@@ -964,11 +964,11 @@ namespace GALTATO.Fhir.Functions
                                 new Coding
                                 {
                                     System = "https://nhdd-api.health.go.ke/orgs/MOH-KENYA/sources/nhdd/concepts/",
-                                    Code = ReferralReason.Code,
-                                    Display = ReferralReason.Name,
+                                    Code = referralReason.Code,
+                                    Display = referralReason.Name,
                                 },
                             },
-                            Text = ReferralReason.Name
+                            Text = referralReason.Name
                         });
 
                     }
