@@ -46,7 +46,7 @@ namespace GALTATO.Fhir.Functions
             Bundle? bundle = null;
             try
             {
-                var claimItem = model.Data.ToObject<ClaimViewModel>();
+                var claim = model.Data.ToObject<ClaimViewModel>();
 
                 bundle = new Bundle
                 {
@@ -63,7 +63,7 @@ namespace GALTATO.Fhir.Functions
                             // "-sha-coverage". For example, number 12345 gives
                             // ".../Coverage/12345-sha-coverage" in both places, and changing one
                             // side breaks the link inside the bundle.
-                            FullUrl = "https://uat-mis.example/fhir/Coverage/" + claimItem.Patient.ClientRegistryNumber + "-sha-coverage",
+                            FullUrl = "https://uat-mis.example/fhir/Coverage/" + claim.Patient.ClientRegistryNumber + "-sha-coverage",
                             Resource = new Coverage
                             {
                                 Extension = new List<Extension>
@@ -82,13 +82,13 @@ namespace GALTATO.Fhir.Functions
                                     new Identifier()
                                     {
                                         Use = Identifier.IdentifierUse.Official,
-                                        Value =  claimItem.Patient.ClientRegistryNumber + "-sha-coverage",
+                                        Value =  claim.Patient.ClientRegistryNumber + "-sha-coverage",
                                     }
                                 },
-                                Status = claimItem.Insurance.FirstOrDefault(x => x.SelectedCover)!.InsuranceCover.Status,
+                                Status = claim.Insurance.FirstOrDefault(x => x.SelectedCover)!.InsuranceCover.Status,
                                 Beneficiary = new ResourceReference
                                 {
-                                    Reference = $"Patient/{claimItem.Patient.ClientRegistryNumber}",
+                                    Reference = $"Patient/{claim.Patient.ClientRegistryNumber}",
                                     Type = "Patient"
                                 }
                             }
@@ -98,12 +98,12 @@ namespace GALTATO.Fhir.Functions
                         #region Organization
                         new Bundle.EntryComponent
                         {
-                            FullUrl = $"https://uat-mis.example/fhir/Organization/" + claimItem.Facility.KmflCode,
+                            FullUrl = $"https://uat-mis.example/fhir/Organization/" + claim.Facility.KmflCode,
                             Resource = new Organization
                             {
-                                Id =claimItem.Facility.KmflCode,
+                                Id =claim.Facility.KmflCode,
                                 Meta = new Meta() { Profile = new[] { "https://uat-mis.example/fhir/StructureDefinition/provider-organization|1.0.0" } },
-                                Name = claimItem.Facility.Name,
+                                Name = claim.Facility.Name,
                                 Extension = new List<Extension>
                                 {
                                     new Extension
@@ -117,8 +117,8 @@ namespace GALTATO.Fhir.Functions
                                                     {
                                                         System =
                                                             "https://uat-mis.example/fhir/StructureDefinition/facility-level",
-                                                        Code = claimItem.Facility.Level,
-                                                        Display = claimItem.Facility.Level
+                                                        Code = claim.Facility.Level,
+                                                        Display = claim.Facility.Level
                                                     }
                                                 }
                                             }
@@ -129,7 +129,7 @@ namespace GALTATO.Fhir.Functions
                                     new Identifier()
                                     {
                                         Use = Identifier.IdentifierUse.Official,
-                                        Value = claimItem.Facility.KmflCode,
+                                        Value = claim.Facility.KmflCode,
                                         Type = new CodeableConcept
                                         {
                                             Coding = new List<Coding>
@@ -144,7 +144,7 @@ namespace GALTATO.Fhir.Functions
                                         }
                                     }
                                 },
-                                Active = claimItem.Facility.IsActive,
+                                Active = claim.Facility.IsActive,
                                 Type = new List<CodeableConcept>
                                 {
                                     new CodeableConcept
@@ -154,7 +154,7 @@ namespace GALTATO.Fhir.Functions
                                             new Coding
                                             {
                                                 System = "https://ts.kenya-hie.health/fhir/terminology/CodeSystem/organization-type",
-                                                Code = claimItem.Facility.Type.ToString().ToLower(),
+                                                Code = claim.Facility.Type.ToString().ToLower(),
                                             }
                                         }
                                     }
@@ -167,11 +167,11 @@ namespace GALTATO.Fhir.Functions
                         #region Patient
                         new Bundle.EntryComponent
                         {
-                            FullUrl = $"https://uat-mis.example/fhir/Patient/"+ claimItem.Patient.ClientRegistryNumber,
+                            FullUrl = $"https://uat-mis.example/fhir/Patient/"+ claim.Patient.ClientRegistryNumber,
                             Resource = new Patient
                             {
                                 Meta = new Meta() { Profile = new[] { "https://mis.example/fhir/StructureDefinition/patient%7C1.0.0" } },
-                                Identifier = claimItem.Patient.Identifications.Select(x => new Identifier
+                                Identifier = claim.Patient.Identifications.Select(x => new Identifier
                                 {
                                     Use = Identifier.IdentifierUse.Official,
                                     System = $"https://uat-mis.example/fhir/identifier/{x.IdentificationType}",
@@ -185,14 +185,14 @@ namespace GALTATO.Fhir.Functions
                                         // value. A missing middle name therefore leaves two
                                         // spaces, as in "Jane  Doe", and Given then holds an empty
                                         // or null second element.
-                                        Text = $"{claimItem.Patient.FirstName} {claimItem.Patient.MiddleName} {claimItem.Patient.LastName}",
-                                        Family = claimItem.Patient.LastName,
-                                        Given = new [] { claimItem.Patient.FirstName, claimItem.Patient.MiddleName }
+                                        Text = $"{claim.Patient.FirstName} {claim.Patient.MiddleName} {claim.Patient.LastName}",
+                                        Family = claim.Patient.LastName,
+                                        Given = new [] { claim.Patient.FirstName, claim.Patient.MiddleName }
                                     }
                                 },
-                                Gender =  claimItem.Patient.Gender,
-                                BirthDate =  claimItem.Patient.DateOfBirth.ToString("yyyy-MM-dd"),
-                                Id = claimItem.Patient.ClientRegistryNumber
+                                Gender =  claim.Patient.Gender,
+                                BirthDate =  claim.Patient.DateOfBirth.ToString("yyyy-MM-dd"),
+                                Id = claim.Patient.ClientRegistryNumber
                             }
                         },
                         #endregion
@@ -200,14 +200,14 @@ namespace GALTATO.Fhir.Functions
                         #region Claim
                         new Bundle.EntryComponent
                         {
-                            FullUrl = $"https://uat-mis.example/fhir/Claim/" + claimItem.EntityGuid,
+                            FullUrl = $"https://uat-mis.example/fhir/Claim/" + claim.EntityGuid,
                             Resource = new Claim
                             {
                                 Patient = new ResourceReference
                                 {
-                                    Reference = $"https://uat-mis.example/fhir/Patient/"+claimItem.Patient.ClientRegistryNumber,
+                                    Reference = $"https://uat-mis.example/fhir/Patient/"+claim.Patient.ClientRegistryNumber,
                                     Identifier = new Identifier {
-                                        Value = claimItem.Patient.ClientRegistryNumber,
+                                        Value = claim.Patient.ClientRegistryNumber,
                                         Use = Identifier.IdentifierUse.Official,
                                         System = "https://uat-mis.example/fhir/identifier/shanumber",
                                     },
@@ -220,12 +220,12 @@ namespace GALTATO.Fhir.Functions
                                         new Coding
                                         {
                                             System = "http://terminology.hl7.org/CodeSystem/processpriority",
-                                            Code = claimItem.Priority.ToString()
+                                            Code = claim.Priority.ToString()
                                         }
                                     }
                                 },
-                                Created = claimItem.DateCreated.ToString("yyyy-MM-dd"),
-                                Id = claimItem.EntityGuid,
+                                Created = claim.DateCreated.ToString("yyyy-MM-dd"),
+                                Id = claim.EntityGuid,
                                 SubType = new CodeableConcept
                                 {
                                     Coding = new List<Coding>
@@ -233,7 +233,7 @@ namespace GALTATO.Fhir.Functions
                                         new Coding
                                         {
                                             System = "http://terminology.hl7.org/CodeSystem/ex-claimsubtype",
-                                            Code = claimItem.SubType
+                                            Code = claim.SubType
                                         }
                                     }
                                 },
@@ -241,13 +241,13 @@ namespace GALTATO.Fhir.Functions
                                 {
                                     new Identifier
                                     {
-                                        Value = claimItem.EntityGuid, System = "https://uat-mis.example/fhir/claim"
+                                        Value = claim.EntityGuid, System = "https://uat-mis.example/fhir/claim"
                                     }
                                 },
                                 BillablePeriod = new Period
                                 {
-                                    Start = claimItem.BillableDateStart.ToString("yyyy-MM-dd"),
-                                    End = claimItem.BillableDateEnd.ToString("yyyy-MM-dd"),
+                                    Start = claim.BillableDateStart.ToString("yyyy-MM-dd"),
+                                    End = claim.BillableDateEnd.ToString("yyyy-MM-dd"),
                                 },
                                 Type = new CodeableConcept
                                 {
@@ -256,11 +256,11 @@ namespace GALTATO.Fhir.Functions
                                         new Coding
                                         {
                                             System =  "http://terminology.hl7.org/CodeSystem/claim-type",
-                                            Code = claimItem.Type.ToString()
+                                            Code = claim.Type.ToString()
                                         }
                                     }
                                 },
-                                Use = claimItem.Use,
+                                Use = claim.Use,
                                 Insurance = new List<Claim.InsuranceComponent>()
                                 {
                                     new Claim.InsuranceComponent
@@ -271,15 +271,15 @@ namespace GALTATO.Fhir.Functions
                                         // throws. That exception is then rethrown by the catch
                                         // below as an ArgumentException. When several rows are
                                         // selected, only the first one in list order is used.
-                                        Sequence = claimItem.Insurance.FirstOrDefault(i=>i.SelectedCover)!.Sequence,
+                                        Sequence = claim.Insurance.FirstOrDefault(i=>i.SelectedCover)!.Sequence,
                                         Focal = true,
                                         Coverage = new ResourceReference
                                         {
-                                            Reference = $"https://uat-mis.example/fhir/Coverage/{claimItem.Patient.ClientRegistryNumber}"+"-sha-coverage",
+                                            Reference = $"https://uat-mis.example/fhir/Coverage/{claim.Patient.ClientRegistryNumber}"+"-sha-coverage",
                                         }
                                     }
                                 },
-                                Item = claimItem.Items.Select(i => new Claim.ItemComponent
+                                Item = claim.Items.Select(i => new Claim.ItemComponent
                                 {
                                     Factor = i.Factor,
                                     Net = new Money { Value = i.TotalAmount, Currency = i.Currency },
@@ -305,8 +305,8 @@ namespace GALTATO.Fhir.Functions
                                     Quantity = new Quantity { Value = i.Quantity },
                                     UnitPrice = new Money { Currency = i.Currency, Value = i.UnitPrice },
                                 }).ToList(),
-                                Status = claimItem.Status,
-                                Diagnosis = claimItem.Diagnoses.Select(d => new Claim.DiagnosisComponent
+                                Status = claim.Status,
+                                Diagnosis = claim.Diagnoses.Select(d => new Claim.DiagnosisComponent
                                 {
                                     Sequence = d.Sequence,
                                     Diagnosis = new CodeableConcept
@@ -322,15 +322,15 @@ namespace GALTATO.Fhir.Functions
                                         }
                                     }
                                 }).ToList(),
-                                Total = new Money { Value = claimItem.TotalAmount, Currency = Money.Currencies.KES },
+                                Total = new Money { Value = claim.TotalAmount, Currency = Money.Currencies.KES },
                                 Provider = new ResourceReference
                                 {
-                                    Reference = $@"https://uat-mis.example/fhir/Organization/" + claimItem.Facility.KmflCode,
+                                    Reference = $@"https://uat-mis.example/fhir/Organization/" + claim.Facility.KmflCode,
                                     Type = "Organization",
                                     Identifier = new Identifier()
                                     {
                                         Use = Identifier.IdentifierUse.Official,
-                                        Value = claimItem.Facility.KmflCode,
+                                        Value = claim.Facility.KmflCode,
                                         System = "https://fr.kenya-hie.health/api/v4/Organization",
                                         Type = new CodeableConcept
                                         {
@@ -375,7 +375,7 @@ namespace GALTATO.Fhir.Functions
                 // A null result from ToObject is turned into an ArgumentException at once, before
                 // any entry is built. The catch below then wraps it again, so the final message
                 // reads "An error Occurred: Invalid Claim".
-                var claimItem = model.Data.ToObject<Models.ShaPreauth.PreauthViewModel>() ?? throw new ArgumentException("Invalid Claim");
+                var preauth = model.Data.ToObject<Models.ShaPreauth.PreauthViewModel>() ?? throw new ArgumentException("Invalid Claim");
 
                 bundle = new Bundle
                 {
@@ -390,37 +390,37 @@ namespace GALTATO.Fhir.Functions
                             // The Practitioner entry's Id and FullUrl both come from
                             // PractionerLicenseNo. The claim's CareTeam entry points at this same
                             // URL.
-                            FullUrl = $"https://uat-mis.example/fhir/Practitioner/{claimItem.Practitioner.PractionerLicenseNo}",
+                            FullUrl = $"https://uat-mis.example/fhir/Practitioner/{preauth.Practitioner.PractionerLicenseNo}",
                             Resource = new Practitioner
                             {
-                                Id = claimItem.Practitioner.PractionerLicenseNo,
+                                Id = preauth.Practitioner.PractionerLicenseNo,
                                 Meta = new Meta() { Profile = new[] { "https://uat-mis.example/fhir/StructureDefinition/practitioner|1.0.0" } },
                                 Name = new List<HumanName>
                                 {
                                     new HumanName
                                     {
-                                        Text = claimItem.Practitioner.Name,
+                                        Text = preauth.Practitioner.Name,
                                     }
                                 },
-                                Identifier = claimItem.Practitioner.Identifiers.Select(identifier => new Identifier
+                                Identifier = preauth.Practitioner.Identifiers.Select(identifier => new Identifier
                                 {
                                     Use = Identifier.IdentifierUse.Official,
                                     Value = identifier.Value??"",
                                 }).ToList(),
-                                Active = claimItem.Practitioner.Active,
-                                Qualification = claimItem.Practitioner.Qualification.Select(qualification => new Practitioner.QualificationComponent
+                                Active = preauth.Practitioner.Active,
+                                Qualification = preauth.Practitioner.Qualification.Select(qualification => new Practitioner.QualificationComponent
                                 {
                                     Code = new CodeableConcept
                                     {
                                         Text = qualification.Qualification,
                                     }
                                 }).ToList(),
-                                Telecom = claimItem.Practitioner.TelecomViewModels.Select(telecom => new ContactPoint
+                                Telecom = preauth.Practitioner.TelecomViewModels.Select(telecom => new ContactPoint
                                 {
                                     System = telecom.Type,
                                     Value = telecom.Value
                                 }).ToList(),
-                                Address = claimItem.Practitioner.Addresses.Select(address => new Address
+                                Address = preauth.Practitioner.Addresses.Select(address => new Address
                                 {
                                     Text = address.Address,
                                 }).ToList()
@@ -431,7 +431,7 @@ namespace GALTATO.Fhir.Functions
                         #region Coverage
                         new Bundle.EntryComponent
                         {
-                            FullUrl = $"https://uat-mis.example/fhir/Coverage/" + claimItem.Patient.ClientRegistryNumber + "-sha-coverage",
+                            FullUrl = $"https://uat-mis.example/fhir/Coverage/" + preauth.Patient.ClientRegistryNumber + "-sha-coverage",
                             Resource = new Coverage
                             {
                                 Extension = new List<Extension>
@@ -450,13 +450,13 @@ namespace GALTATO.Fhir.Functions
                                     new Identifier()
                                     {
                                         Use = Identifier.IdentifierUse.Official,
-                                        Value =  claimItem.Patient.ClientRegistryNumber + "-sha-coverage",
+                                        Value =  preauth.Patient.ClientRegistryNumber + "-sha-coverage",
                                     }
                                 },
-                                Status = claimItem.Insurance.FirstOrDefault(x => x.SelectedCover)!.InsuranceCover.Status,
+                                Status = preauth.Insurance.FirstOrDefault(x => x.SelectedCover)!.InsuranceCover.Status,
                                 Beneficiary = new ResourceReference
                                 {
-                                    Reference = $"https://uat-mis.example/fhir/Patient/{claimItem.Patient.ClientRegistryNumber}",
+                                    Reference = $"https://uat-mis.example/fhir/Patient/{preauth.Patient.ClientRegistryNumber}",
                                     Type = "Patient"
                                 }
                             }
@@ -466,12 +466,12 @@ namespace GALTATO.Fhir.Functions
                         #region Organization
                         new Bundle.EntryComponent
                         {
-                            FullUrl = $"https://uat-mis.example/fhir/Organization/" + claimItem.Facility.KmflCode,
+                            FullUrl = $"https://uat-mis.example/fhir/Organization/" + preauth.Facility.KmflCode,
                             Resource = new Organization
                             {
-                                Id =claimItem.Facility.KmflCode,
+                                Id =preauth.Facility.KmflCode,
                                 Meta = new Meta() { Profile = new[] { "https://uat-mis.example/fhir/StructureDefinition/provider-organization|1.0.0" } },
-                                Name = claimItem.Facility.Name,
+                                Name = preauth.Facility.Name,
                                 Extension = new List<Extension>
                                 {
                                     new Extension
@@ -485,8 +485,8 @@ namespace GALTATO.Fhir.Functions
                                                 {
                                                     System =
                                                         "https://uat-mis.example/fhir/StructureDefinition/facility-level",
-                                                    Code = claimItem.Facility.Level,
-                                                    Display = claimItem.Facility.Level
+                                                    Code = preauth.Facility.Level,
+                                                    Display = preauth.Facility.Level
                                                 }
                                             }
                                         }
@@ -497,7 +497,7 @@ namespace GALTATO.Fhir.Functions
                                     new Identifier()
                                     {
                                         Use = Identifier.IdentifierUse.Official,
-                                        Value = claimItem.Facility.KmflCode,
+                                        Value = preauth.Facility.KmflCode,
                                         Type = new CodeableConcept
                                         {
                                             Coding = new List<Coding>
@@ -512,7 +512,7 @@ namespace GALTATO.Fhir.Functions
                                         }
                                     }
                                 },
-                                Active = claimItem.Facility.IsActive,
+                                Active = preauth.Facility.IsActive,
                                 Type = new List<CodeableConcept>
                                 {
                                     new CodeableConcept
@@ -522,7 +522,7 @@ namespace GALTATO.Fhir.Functions
                                             new Coding
                                             {
                                                 System = "https://uat-mis.example/fhir/terminology/CodeSystem/organization-type",
-                                                Code = claimItem.Facility.Type.ToString().ToLower(),
+                                                Code = preauth.Facility.Type.ToString().ToLower(),
                                             }
                                         }
                                     }
@@ -535,11 +535,11 @@ namespace GALTATO.Fhir.Functions
                         #region Patient
                         new Bundle.EntryComponent
                         {
-                            FullUrl = $"https://uat-mis.example/fhir/Patient/{claimItem.Patient.ClientRegistryNumber}",
+                            FullUrl = $"https://uat-mis.example/fhir/Patient/{preauth.Patient.ClientRegistryNumber}",
                             Resource = new Patient
                             {
                                 Meta = new Meta() { Profile = new[] { "https://uat-mis.example/fhir/StructureDefinition/patient|1.0.0" } },
-                                Identifier = claimItem.Patient.Identifications.Select(x => new Identifier
+                                Identifier = preauth.Patient.Identifications.Select(x => new Identifier
                                 {
                                     Use = Identifier.IdentifierUse.Official,
                                     System = $"https://uat-mis.example/fhir/identifier/{x.IdentificationType}",
@@ -552,14 +552,14 @@ namespace GALTATO.Fhir.Functions
                                         // The parts are joined with single spaces even when the
                                         // middle name is missing, which gives a double space such
                                         // as "Jane  Doe".
-                                        Text = $"{claimItem.Patient.FirstName} {claimItem.Patient.MiddleName} {claimItem.Patient.LastName}",
-                                        Family = claimItem.Patient.LastName,
-                                        Given = new [] { claimItem.Patient.FirstName, claimItem.Patient.MiddleName }
+                                        Text = $"{preauth.Patient.FirstName} {preauth.Patient.MiddleName} {preauth.Patient.LastName}",
+                                        Family = preauth.Patient.LastName,
+                                        Given = new [] { preauth.Patient.FirstName, preauth.Patient.MiddleName }
                                     }
                                 },
-                                Gender =  claimItem.Patient.Gender,
-                                BirthDate =  claimItem.Patient.DateOfBirth.ToString("yyyy-MM-dd"),
-                                Id = claimItem.Patient.ClientRegistryNumber
+                                Gender =  preauth.Patient.Gender,
+                                BirthDate =  preauth.Patient.DateOfBirth.ToString("yyyy-MM-dd"),
+                                Id = preauth.Patient.ClientRegistryNumber
                             }
                         },
                         #endregion
@@ -567,14 +567,14 @@ namespace GALTATO.Fhir.Functions
                         #region Claim
                         new Bundle.EntryComponent
                         {
-                            FullUrl = $"https://uat-mis.example/fhir/Claim/" + claimItem.EntityGuid,
+                            FullUrl = $"https://uat-mis.example/fhir/Claim/" + preauth.EntityGuid,
                             Resource = new Claim
                             {
                                 Patient = new ResourceReference
                                 {
-                                    Reference = $"https://uat-mis.example/fhir/Patient/"+claimItem.Patient.ClientRegistryNumber,
+                                    Reference = $"https://uat-mis.example/fhir/Patient/"+preauth.Patient.ClientRegistryNumber,
                                     Identifier = new Identifier {
-                                        Value = claimItem.Patient.ClientRegistryNumber,
+                                        Value = preauth.Patient.ClientRegistryNumber,
                                         Use = Identifier.IdentifierUse.Official,
                                         System = "https://uat-mis.example/fhir/identifier/shanumber",
                                     },
@@ -587,12 +587,12 @@ namespace GALTATO.Fhir.Functions
                                         new Coding
                                         {
                                             System = "http://terminology.hl7.org/CodeSystem/processpriority",
-                                            Code = claimItem.Priority.ToString()
+                                            Code = preauth.Priority.ToString()
                                         }
                                     }
                                 },
-                                Created = claimItem.DateCreated.ToString("yyyy-MM-dd"),
-                                Id = claimItem.EntityGuid,
+                                Created = preauth.DateCreated.ToString("yyyy-MM-dd"),
+                                Id = preauth.EntityGuid,
                                 SubType = new CodeableConcept
                                 {
                                     Coding = new List<Coding>
@@ -600,7 +600,7 @@ namespace GALTATO.Fhir.Functions
                                         new Coding
                                         {
                                             System = "http://terminology.hl7.org/CodeSystem/ex-claimsubtype",
-                                            Code = claimItem.SubType
+                                            Code = preauth.SubType
                                         }
                                     }
                                 },
@@ -608,13 +608,13 @@ namespace GALTATO.Fhir.Functions
                                 {
                                     new Identifier
                                     {
-                                        Value = claimItem.EntityGuid, System = "https://uat-mis.example/fhir/claim"
+                                        Value = preauth.EntityGuid, System = "https://uat-mis.example/fhir/claim"
                                     }
                                 },
                                 BillablePeriod = new Period
                                 {
-                                    Start = claimItem.BillableDateStart.ToString("yyyy-MM-dd"),
-                                    End = claimItem.BillableDateEnd.ToString("yyyy-MM-dd"),
+                                    Start = preauth.BillableDateStart.ToString("yyyy-MM-dd"),
+                                    End = preauth.BillableDateEnd.ToString("yyyy-MM-dd"),
                                 },
                                 Type = new CodeableConcept
                                 {
@@ -623,11 +623,11 @@ namespace GALTATO.Fhir.Functions
                                         new Coding
                                         {
                                             System =  "http://terminology.hl7.org/CodeSystem/claim-type",
-                                            Code = claimItem.Type.ToString()
+                                            Code = preauth.Type.ToString()
                                         }
                                     }
                                 },
-                                Use = claimItem.Use,
+                                Use = preauth.Use,
                                 Insurance = new List<Claim.InsuranceComponent>()
                                 {
                                     new Claim.InsuranceComponent
@@ -636,15 +636,15 @@ namespace GALTATO.Fhir.Functions
                                         // entry above has already thrown if no cover is selected.
                                         // This null-conditional therefore does not produce a null
                                         // Sequence in the finished bundle.
-                                        Sequence = claimItem.Insurance.FirstOrDefault(i=>i.SelectedCover)?.Sequence,
+                                        Sequence = preauth.Insurance.FirstOrDefault(i=>i.SelectedCover)?.Sequence,
                                         Focal = true,
                                         Coverage = new ResourceReference
                                         {
-                                            Reference = $"https://uat-mis.example/fhir/Coverage/{claimItem.Patient.ClientRegistryNumber}"+"-sha-coverage",
+                                            Reference = $"https://uat-mis.example/fhir/Coverage/{preauth.Patient.ClientRegistryNumber}"+"-sha-coverage",
                                         }
                                     }
                                 },
-                                Item = claimItem.Items.Select(i => new Claim.ItemComponent
+                                Item = preauth.Items.Select(i => new Claim.ItemComponent
                                 {
                                     Factor = i.Factor,
                                     Net = new Money { Value = i.TotalAmount, Currency = i.Currency },
@@ -670,7 +670,7 @@ namespace GALTATO.Fhir.Functions
                                     Quantity = new Quantity { Value = i.Quantity },
                                     UnitPrice = new Money { Currency = i.Currency, Value = i.UnitPrice },
                                 }).ToList(),
-                                Extension = claimItem.ClaimExtensions.Select(i=>new Extension
+                                Extension = preauth.ClaimExtensions.Select(i=>new Extension
                                 {
                                     Value = new FhirString(i.ValueString),
                                     Url = i.Url
@@ -686,14 +686,14 @@ namespace GALTATO.Fhir.Functions
                                         Sequence = 1,
                                         Provider = new ResourceReference
                                         {
-                                            Reference = $"https://uat-mis.example/fhir/Practitioner/{claimItem.Practitioner.PractionerLicenseNo}",
+                                            Reference = $"https://uat-mis.example/fhir/Practitioner/{preauth.Practitioner.PractionerLicenseNo}",
                                             Type = "Practitioner",
-                                            Display = claimItem.Practitioner.Name
+                                            Display = preauth.Practitioner.Name
                                         }
                                     }
                                 },
-                                Status = claimItem.Status,
-                                Diagnosis = claimItem.Diagnoses.Select(d => new Claim.DiagnosisComponent
+                                Status = preauth.Status,
+                                Diagnosis = preauth.Diagnoses.Select(d => new Claim.DiagnosisComponent
                                 {
                                     Sequence = d.Sequence,
                                     Diagnosis = new CodeableConcept
@@ -709,15 +709,15 @@ namespace GALTATO.Fhir.Functions
                                         }
                                     }
                                 }).ToList(),
-                                Total = new Money { Value = claimItem.TotalAmount, Currency = Money.Currencies.KES },
+                                Total = new Money { Value = preauth.TotalAmount, Currency = Money.Currencies.KES },
                                 Provider = new ResourceReference
                                 {
-                                    Reference = $@"https://uat-mis.example/fhir/Organization/" + claimItem.Facility.KmflCode,
+                                    Reference = $@"https://uat-mis.example/fhir/Organization/" + preauth.Facility.KmflCode,
                                     Type = "Organization",
                                     Identifier = new Identifier()
                                     {
                                         Use = Identifier.IdentifierUse.Official,
-                                        Value = claimItem.Facility.KmflCode,
+                                        Value = preauth.Facility.KmflCode,
                                         Type = new CodeableConcept
                                         {
                                             Coding = new List<Coding>
